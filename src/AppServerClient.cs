@@ -65,23 +65,27 @@ namespace AppServerProxy
         }
 
         /// <summary>
-        /// Replaces the channel without closing the old one and without logging in; a new session
-        /// needs ProgramLogin afterwards.
+        /// Replaces the channel, aborting the old one, without logging in; a new session needs
+        /// ProgramLogin afterwards.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {          
             g_valueA = valueA;
             g_valueB = valueB;
 
+            IAppServerService anterior = com;
             com = (new ServiceWrapper<IAppServerService>(valueA, valueB)).Channel;
+            if (anterior != null)
+                ((IClientChannel)anterior).Abort();
         }
 
         #region IAppServer Implementation
 
         /// <summary>
-        /// On a communication error or timeout this reconnects and retries exactly once; an error
-        /// in the retry is not caught here. Updates may therefore be applied twice if the first
-        /// call reached the server before the link dropped.
+        /// On a communication error this reconnects and retries exactly once; an error in the retry
+        /// is not caught here. Updates may therefore be applied twice if the first call reached the
+        /// server before the link dropped. A timeout is not retried, since the updates may have
+        /// been applied before the reply timed out.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -109,13 +113,9 @@ namespace AppServerProxy
                     return (object)DBNull.Value;
                 return ret;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                InicializaServer();
-                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (ret == null)
-                    return (object)DBNull.Value;
-                return ret;
+                throw new COMException(e.GetType().FullName + Message);
             }
              catch (Exception e)
             {
@@ -544,8 +544,9 @@ namespace AppServerProxy
         }
 
         /// <summary>
-        /// On a communication error or timeout this logs in again and runs the SQL once more, so a
-        /// statement that had already executed before the drop may run twice.
+        /// On a communication error this logs in again and runs the SQL once more, so a statement
+        /// that had already executed before the drop may run twice. A timeout is not retried,
+        /// since the statement may have run before the reply timed out.
         /// </summary>
         public Int32 EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -570,14 +571,9 @@ namespace AppServerProxy
                 pDataOUT = argout;
                 return valor;
             }
-             catch (TimeoutException)
+             catch (TimeoutException e)
             {
-                InicializaServer();
-                object[] arreglo = (object[])pDataIN;
-                object[] argout;
-                int valor = com.EjecutarSQL(arreglo, out argout, out pStError);
-                pDataOUT = argout;
-                return valor;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             } 
             catch (Exception e)
             {

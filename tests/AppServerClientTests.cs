@@ -108,6 +108,9 @@ public class AppServerClientTests : IDisposable
         cliente.AS_Execute("escritura", "update", ref p, ref o);
         Assert.Equal(new object[] { 7 }, (object[])p);
         Assert.Equal("dueño", o);
+        // Updates whose reply timed out (a dropped link, under Mono) are not sent again.
+        Reabrir("secreto");
+        Assert.Throws<COMException>(() => Escribir("escritura", "f3"));
     }
 
     [Fact]
@@ -119,6 +122,10 @@ public class AppServerClientTests : IDisposable
         Assert.Equal(2, cliente.EjecutarSQL(new object[] { "select 1", 5 }, out datos, out error));
         Assert.Equal(new object[] { "select 1", 5 }, (object[])datos);
         Assert.Equal("", error);
+        // A statement whose reply timed out (a dropped link, under Mono) is not sent again.
+        Reabrir("secreto");
+        COMException falla = Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "insert" }, out datos, out error));
+        Assert.Contains("El tiempo de inactividad ha sido superado", falla.Message);
     }
 
     [Fact]
