@@ -30,11 +30,10 @@ namespace AppServerProxy
         object g_data_out;
         string g_Txterror;
         /// <summary>
-        /// The two connection values are kept so InicializaServer can rebuild the channel after a
-        /// drop.
+        /// The host and port are kept so InicializaServer can rebuild the channel after a drop.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         /// <summary>
         /// User-facing text sent in place of the transport message when a session has expired or
@@ -54,7 +53,7 @@ namespace AppServerProxy
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A login result of 1 is treated as failure. Because ProgramLogin returns 0 when
             // communication fails, a reconnect that cannot reach the server does not throw here;
             // the retried call fails instead.
@@ -70,8 +69,8 @@ namespace AppServerProxy
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {          
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
 
             IAppServerService anterior = com;
             com = (new ServiceWrapper<IAppServerService>(valueA, valueB)).Channel;

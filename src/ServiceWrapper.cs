@@ -7,17 +7,17 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens the sessionful link to the application server: net.tcp to valueA (host) on port
-    /// valueB, without transport security.
+    /// Opens the sessionful link to the application server: net.tcp to the given host and port,
+    /// without transport security.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                "net.tcp://" + valueA + ":" + valueB + "/");
+                "net.tcp://" + host + ":" + port + "/");
             KnownTypesBehavior.Apply(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
