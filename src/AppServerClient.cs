@@ -39,7 +39,7 @@ namespace AppServerProxy
         /// User-facing text sent in place of the transport message when a session has expired or
         /// timed out.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public AppServerClient()
       	{
@@ -114,7 +114,7 @@ namespace AppServerProxy
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
              catch (Exception e)
             {
@@ -216,7 +216,7 @@ namespace AppServerProxy
             catch (TimeoutException e)
             {
                 // Timeouts here are not retried, unlike AS_GetRecords and AS_ApplyUpdates.
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             } 
             catch (Exception e)
             {
@@ -241,7 +241,7 @@ namespace AppServerProxy
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             } 
             catch (Exception e)
             {
@@ -266,7 +266,7 @@ namespace AppServerProxy
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             } 
             catch (Exception e)
             {
@@ -291,7 +291,7 @@ namespace AppServerProxy
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             } 
             catch (Exception e)
             {
@@ -320,7 +320,7 @@ namespace AppServerProxy
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             } 
             catch (Exception e)
             {
@@ -401,11 +401,11 @@ namespace AppServerProxy
             }
              catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             } 
             catch (Exception e)
             {
@@ -428,11 +428,11 @@ namespace AppServerProxy
             }
              catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -452,11 +452,11 @@ namespace AppServerProxy
             }
              catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -479,11 +479,11 @@ namespace AppServerProxy
             }
              catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             } 
             catch (Exception e)
             {
@@ -505,11 +505,11 @@ namespace AppServerProxy
             }
              catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             } 
             catch (Exception e)
             {
@@ -530,11 +530,11 @@ namespace AppServerProxy
             }
              catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             } 
             catch (Exception e)
             {
@@ -572,7 +572,7 @@ namespace AppServerProxy
             }
              catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             } 
             catch (Exception e)
             {
