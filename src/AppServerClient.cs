@@ -73,7 +73,7 @@ namespace AppServerProxy
             g_port = valueB;
 
             IAppServerService anterior = com;
-            com = (new ServiceWrapper<IAppServerService>(valueA, valueB)).Channel;
+            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
             if (anterior != null)
                 ((IClientChannel)anterior).Abort();
         }
@@ -95,7 +95,7 @@ namespace AppServerProxy
                 // A null result is returned as DBNull so the COM caller receives an empty variant
                 // rather than a null reference.
                 if (ret == null)
-                    return (object)DBNull.Value;
+                    return DBNull.Value;
                 return ret;
             }
              catch (FaultException e)
@@ -109,7 +109,7 @@ namespace AppServerProxy
                 InicializaServer();
                 ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (ret == null)
-                    return (object)DBNull.Value;
+                    return DBNull.Value;
                 return ret;
             }
             catch (TimeoutException e)
@@ -326,7 +326,6 @@ namespace AppServerProxy
             {
                  throw new COMException(e.GetType().FullName  + e.Message);
             }
-            return;
         }
 
         #endregion
@@ -358,13 +357,13 @@ namespace AppServerProxy
             {
                 // Connection problems return 0 with the message in p_txtError instead of throwing,
                 // so callers must check p_txtError as well as the result.
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = e.Message;
                 return 0;
             }
             catch (TimeoutException e)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = e.Message;
                 return 0;
             } 
@@ -496,8 +495,7 @@ namespace AppServerProxy
             try
             {
                 object[] arreglo = (object[])pDataIN;
-                int valor = com.GenerarRMT(arreglo);
-                return valor;
+                return com.GenerarRMT(arreglo);
             }
              catch (FaultException e)
             {
