@@ -215,7 +215,7 @@ namespace AppServerProxy
             }
             catch (TimeoutException e)
             {
-                // Timeouts here are not retried, unlike AS_GetRecords and AS_ApplyUpdates.
+                // Timeouts here are not retried, unlike AS_GetRecords.
                 throw new COMException(e.GetType().FullName + MensajeInactividad);
             } 
             catch (Exception e)
